@@ -84,10 +84,10 @@ namespace UnityEngine
         {
             for (Transform t = transform; t != null; t = t.parent)
             {
-                T[] trouves = t.GetComponents<T>();
-                if (trouves.Length > 0)
+                T trouve = t.GetComponent<T>();
+                if (trouve != null)
                 {
-                    return trouves[0];
+                    return trouve;
                 }
             }
             return default;
@@ -166,7 +166,7 @@ namespace UnityEngine
         // Sends Update to every enabled MonoBehaviour, then forgets the keys pressed.
         public static void Image()
         {
-            foreach (MonoBehaviour mono in Objets.ToList().SelectMany(o => o.Composants.OfType<MonoBehaviour>()).ToList())
+            foreach (MonoBehaviour mono in Objets.SelectMany(o => o.Composants.OfType<MonoBehaviour>()).ToList())
             {
                 if (mono.enabled && !mono.detruit)
                 {
